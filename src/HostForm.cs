@@ -374,7 +374,7 @@ namespace PeriBoyHost
             catch (Exception e)
             {
                 Log.Write("WebView2 failed to start: " + e.GetType().Name + ": " + e.Message);
-                ExitCode = 4;
+                ExitCode = Program.ExitInitFailed;
                 Close();
             }
         }

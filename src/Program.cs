@@ -81,7 +81,7 @@ namespace PeriBoyHost {
             try {
               Marshal.Copy(b, 0, hg, b.Length);
               // The dwData tag lets the receiver tell this message from other WM_COPYDATA traffic.
-              var cds = new Native.COPYDATASTRUCT { dwData = new IntPtr(0x50420001), cbData = b.Length, lpData = hg };
+              var cds = new Native.COPYDATASTRUCT { dwData = new IntPtr(HostForm.CopyDataUrl), cbData = b.Length, lpData = hg };
               // SendMessage blocks until the receiver has handled the message, so the buffer may
               // be freed straight after.
               Native.SendMessage(hwnd, Native.WM_COPYDATA, IntPtr.Zero, ref cds);

@@ -56,9 +56,9 @@ namespace PeriBoyHost {
       }
     }
 
-    // The retry covers the short gap while the first process is still starting up.
     public static string HwndFile(string dataDir) { return Path.Combine(dataDir, "host.hwnd"); }
 
+    // The retry covers the short gap while the first process is still starting up.
     private static bool Handoff(Options opt) {
       // Twenty tries 250 ms apart give the first process about five seconds to write its window
       // handle.

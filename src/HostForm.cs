@@ -34,7 +34,7 @@ namespace PeriBoyHost
         readonly MaxButtonTarget maxTarget;
         readonly string placementFile;
         Uri home;
-        readonly HashSet<string> siteOrigins = new HashSet<string>(System.StringComparer.OrdinalIgnoreCase);
+        readonly HashSet<string> siteOrigins = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         string homeName = "";
         bool framed;
         bool pageReady;
@@ -169,7 +169,7 @@ namespace PeriBoyHost
             Native.SetWindowPos(Handle, IntPtr.Zero, 0, 0, 0, 0,
                 Native.SWP_NOMOVE | Native.SWP_NOSIZE | Native.SWP_NOZORDER | Native.SWP_FRAMECHANGED);
             // Writes the window handle, in decimal, to a file in the data directory.
-            try { System.IO.File.WriteAllText(Program.HwndFile(opt.DataDir),
+            try { File.WriteAllText(Program.HwndFile(opt.DataDir),
                 Handle.ToInt64().ToString(CultureInfo.InvariantCulture)); }
             catch (Exception x) { Log.Write("host.hwnd not written: " + x.Message); }
         }
@@ -272,7 +272,7 @@ namespace PeriBoyHost
                         string url = Marshal.PtrToStringUni(cds.lpData, cds.cbData / 2).TrimEnd('\0');
                         // Deferred with BeginInvoke so the sender's SendMessage returns before
                         // navigation and activation run.
-                        BeginInvoke(new System.Action(() => TakeHandoff(url)));
+                        BeginInvoke(new Action(() => TakeHandoff(url)));
                         m.Result = (IntPtr)1;
                         return;
                     }
@@ -369,7 +369,7 @@ namespace PeriBoyHost
                 web.Source = home;
                 // The watcher reads home through a lambda, so it follows a handoff. Close is
                 // marshalled to the UI thread.
-                watch = new ServerWatch(() => home, opt.DataDir, () => BeginInvoke(new System.Action(Close)));
+                watch = new ServerWatch(() => home, opt.DataDir, () => BeginInvoke(new Action(Close)));
             }
             catch (Exception e)
             {

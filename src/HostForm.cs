@@ -518,11 +518,10 @@ namespace PeriBoyHost
             // Nothing is posted while minimised, because the page is hidden and activation changes
             // then are transient.
             if (web.CoreWebView2 == null || Iconic) return;
-            bool act = Form.ActiveForm == this;
             // Every comparison is spelled out because the clause is interpolated
             // straight into JSON, where "True" is not true.
             web.CoreWebView2.PostWebMessageAsJson("{\"periboyWindow\": 1, \"maximized\": " + (Maxed ? "true" : "false")
-                + ", \"active\": " + (act ? "true" : "false")
+                + ", \"active\": " + (Form.ActiveForm == this ? "true" : "false")
                 + ", \"maxHover\": " + (maxHover ? "true" : "false") + "}");
         }
 

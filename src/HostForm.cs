@@ -138,11 +138,11 @@ namespace PeriBoyHost
         void PlaceMaxTarget()
         {
             if (framed || maxRect == null || maxRect[2] <= 0 || maxRect[3] <= 0) { maxTarget.Visible = false; return; }
-            double c = maxRect[4];                   // the page reported these at its own zoom
+            double dpr = maxRect[4];                 // the page reported these at its own zoom
             // Only y is offset by web.Top, since the page sits below the top resize strip.
             // Example: 30 css at dpr 1.5 gives 45 px.
-            maxTarget.SetBounds((int)Math.Round(maxRect[0] * c), web.Top + (int)Math.Round(maxRect[1] * c),
-                (int)Math.Round(maxRect[2] * c), (int)Math.Round(maxRect[3] * c));
+            maxTarget.SetBounds((int)Math.Round(maxRect[0] * dpr), web.Top + (int)Math.Round(maxRect[1] * dpr),
+                (int)Math.Round(maxRect[2] * dpr), (int)Math.Round(maxRect[3] * dpr));
             maxTarget.Visible = true;
             maxTarget.BringToFront();
         }

@@ -288,7 +288,6 @@ namespace PeriBoyHost
         Native.RECT MaximizedClient(Native.RECT fallback)
         {
             var mi = new Native.MONITORINFO { cbSize = Marshal.SizeOf(typeof(Native.MONITORINFO)) };
-            // The 2 is MONITOR_DEFAULTTONEAREST.
             if (!Native.GetMonitorInfo(Native.MonitorFromWindow(Handle, 2 /* MONITOR_DEFAULTTONEAREST */), ref mi))
             {
                 uint dpi = Native.GetDpiForWindow(Handle);

@@ -153,9 +153,6 @@ namespace PeriBoyHost
             public RECT r0;    // new client rect (in/out)
             public RECT r1;    // the proposed new window rect
             public RECT r2;    // the old client rect
-            /// <summary>
-            /// The points to a WINDOWPOS.
-            /// </summary>
             public IntPtr pos; // WINDOWPOS *
         }
 
